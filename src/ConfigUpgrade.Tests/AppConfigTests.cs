@@ -17,6 +17,11 @@ namespace ConfigUpgrade.Tests
 			return path;
 		}
 
+		static string Serialize(AppConfig config)
+		{
+			return XmlSerialization.SerializeObjectToXml(config, true);
+		}
+
 		[Fact]
 		public void LoadFromFile_WritesDefaultConfigIntoEmptyFolder()
 		{
@@ -42,6 +47,64 @@ namespace ConfigUpgrade.Tests
 			Assert.Equal("1.0.15.0", AppConfig.Instance.Version);
 			var entries = Directory.GetFiles(logFolder, "*.log", SearchOption.AllDirectories).Select(File.ReadAllText);
 			Assert.Contains(entries, entry => entry.Contains("LoadFromFile(" + folder + ") saving to file...error: System.UnauthorizedAccessException"));
+		}
+
+		[Fact]
+		public void LoadFromFile_WritesCurrentDefaultsForMissingEmptyOrBrokenFile()
+		{
+			var expected = Serialize(AppConfig.LoadDefaultAppConfig(new Version(1, 0, 15, 0)));
+			foreach (var content in new[] { null, "", "not xml" })
+			{
+				var folder = NewFolder();
+				var filePath = Path.Combine(folder, AppConfig.FileName);
+				if (content != null)
+					File.WriteAllText(filePath, content);
+
+				AppConfig.LoadFromFile(folder);
+
+				Assert.Equal(expected, File.ReadAllText(filePath));
+			}
+		}
+
+		[Fact]
+		public void LoadFromFile_UpgradesOldDefaultsAndKeepsSettingsChangedByHand()
+		{
+			var folder = NewFolder();
+			var filePath = Path.Combine(folder, AppConfig.FileName);
+			var old = AppConfig.LoadDefaultAppConfig(new Version(1, 0, 13, 0));
+			old.SmallPackageLocation = @"D:\Small";
+			old.LockDownBrowserExitPin = "9999";
+			File.WriteAllText(filePath, Serialize(old));
+
+			AppConfig.LoadFromFile(folder);
+
+			var expected = AppConfig.LoadDefaultAppConfig(new Version(1, 0, 15, 0));
+			expected.SmallPackageLocation = @"D:\Small";
+			expected.LockDownBrowserExitPin = "9999";
+			Assert.Equal(Serialize(expected), File.ReadAllText(filePath));
+		}
+
+		[Theory]
+		[InlineData("1.0.15.0")]
+		[InlineData("no version")]
+		public void LoadFromFile_LeavesFileOfCurrentOrUnknownVersion(string version)
+		{
+			var folder = NewFolder();
+			var filePath = Path.Combine(folder, AppConfig.FileName);
+			var content = "<Config version=\"" + version + "\"><LockDownBrowserUrl>http://localhost/mine</LockDownBrowserUrl><LockDownBrowserExitPin>1111</LockDownBrowserExitPin></Config>";
+			File.WriteAllText(filePath, content);
+
+			AppConfig.LoadFromFile(folder);
+
+			Assert.Equal(content, File.ReadAllText(filePath));
+			Assert.Equal("http://localhost/mine", AppConfig.Instance.LockDownBrowserUrl);
+		}
+
+		[Fact]
+		public void LoadDefaultAppConfig_TakesNewestDefaultVersionNotAboveAskedOne()
+		{
+			Assert.Equal("1.0.0.0", AppConfig.LoadDefaultAppConfig(new Version(1, 0, 5, 0)).Version);
+			Assert.Equal("1.0.14.0", AppConfig.LoadDefaultAppConfig(new Version(1, 0, 14, 2)).Version);
 		}
 	}
 }
