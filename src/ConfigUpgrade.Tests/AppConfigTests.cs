@@ -67,6 +67,20 @@ namespace ConfigUpgrade.Tests
 		}
 
 		[Fact]
+		public void LoadFromFile_LogsReadErrorOfBrokenFile()
+		{
+			var folder = NewFolder();
+			var logFolder = NewFolder();
+			File.WriteAllText(Path.Combine(folder, AppConfig.FileName), "not xml");
+			Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + logFolder);
+
+			AppConfig.LoadFromFile(folder);
+
+			var entries = Directory.GetFiles(logFolder, "*.log", SearchOption.AllDirectories).Select(File.ReadAllText);
+			Assert.Contains(entries, entry => entry.Contains("LoadFromFile(" + folder + ") loading from file...error: System.InvalidOperationException"));
+		}
+
+		[Fact]
 		public void LoadFromFile_UpgradesOldDefaultsAndKeepsSettingsChangedByHand()
 		{
 			var folder = NewFolder();

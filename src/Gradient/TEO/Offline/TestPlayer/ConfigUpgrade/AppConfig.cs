@@ -116,7 +116,9 @@ namespace Gradient.TEO.Offline.TestPlayer.ConfigUpgrade
 							LoadedConfig = XmlSerialization.DeserializeObject<AppConfig>(configXml);
 						}
 					}
-					catch (Exception) { }
+					catch (Exception ex) {
+						QuizOfflinePackageManager.WriteToEventLog(EventLogEntryType.Information, "AppConfig .. LoadFromFile({0}) loading from file...error: {1}".FormatWith(path, Utility.GetFullExceptionDetails(ex, true)));
+					}
 				}
 
 
